@@ -39,13 +39,6 @@ namespace Subassembly
                     needRegenerate = true;
                 }
             }
-            else
-            {
-                // With an existing proxy but no template there is nothing to rebuild from, so
-                // initialization stops here and the method fields stay null; every later call then
-                // fails on a null MethodInfo.
-                return;
-            }
             if (needRegenerate)//need generate proxy dll
             {
                 string code = File.ReadAllText(templateFile);
