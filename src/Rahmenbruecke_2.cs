@@ -62,8 +62,8 @@ namespace Subassembly
         {
             try
             {
-                // Any failure while loading or binding is swallowed, leaving the fields null
-                // instead of letting the static constructor throw a type initialization error.
+                // Any failure while loading or binding surfaces, with its cause, as an exception
+                // from the static constructor, as a failed compile does.
                 Assembly asm = Assembly.LoadFrom(dllFile);
                 Type type = asm.GetType("Autodesk.SubassemblyComposer.CivilRuntime.Rahmenbruecke_2", true);
                 _DrawMethod = type.GetMethod("Draw");
@@ -74,8 +74,9 @@ namespace Subassembly
                 // static.
                 _subassemblyProxy = Activator.CreateInstance(type);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                throw new ApplicationException("Failed to load proxy assembly " + dllFile + "!", ex);
             }
         }
 
@@ -91,7 +92,10 @@ namespace Subassembly
                 {
                     // Compiler errors surface as an exception from the static constructor, so the
                     // type cannot be used afterwards.
-                    throw new ApplicationException("Failed to compile assembly from source!" + cr.Errors.ToString());
+                    string errors = "";
+                    foreach (CompilerError error in cr.Errors)
+                        errors += Environment.NewLine + error.ToString();
+                    throw new ApplicationException("Failed to compile assembly from source!" + errors);
                 }
             }
         }
