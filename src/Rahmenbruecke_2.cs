@@ -45,10 +45,10 @@ namespace Subassembly
                 code = code.Replace("%SubassemblyClassName_Proxy%", "Rahmenbruecke_2");
                 code = code.Replace("%XamlFileName_Proxy%", "37aa6d5fc3c14b2fbb8e9c060ad6f45a");
                 code = code.Replace("%Version_Proxy%", "11.0.659.0");
-                string systemDllFile = "System.Windows.Forms.dll";
+                string systemWindowsFormsDllFile = "System.Windows.Forms.dll";
                 string microsoftCsharpDllFile = "Microsoft.CSharp.dll";
-                string systemDllFilefile = "System.dll";
-                string[] reference = new string[] { systemDllFile, microsoftCsharpDllFile, systemDllFilefile };
+                string systemDllFile = "System.dll";
+                string[] reference = new string[] { systemWindowsFormsDllFile, microsoftCsharpDllFile, systemDllFile };
                 // The old proxy is removed before compiling, so if compilation throws, no stale
                 // proxy is left to be loaded next time.
                 if (File.Exists(proxyDllFile))
