@@ -85,9 +85,9 @@ namespace Subassembly
             //Compile the sourceCodes
             CompilerParameters cp = new CompilerParameters(assembliesReferenced, outputDLLPath, true);
             cp.GenerateExecutable = false;
-            using (var objCSharpCodePrivoder = new CSharpCodeProvider())
+            using (var objCSharpCodeProvider = new CSharpCodeProvider())
             {
-                CompilerResults cr = objCSharpCodePrivoder.CompileAssemblyFromSource(cp, new string[] { sourceCodes });
+                CompilerResults cr = objCSharpCodeProvider.CompileAssemblyFromSource(cp, new string[] { sourceCodes });
                 if (cr.Errors.HasErrors)
                 {
                     // Compiler errors surface as an exception from the static constructor, so the
